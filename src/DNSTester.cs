@@ -175,6 +175,7 @@ namespace dnstester
 			this.StatusBox.Name = "StatusBox";
 			this.StatusBox.Size = new System.Drawing.Size(561, 69);
 			this.StatusBox.TabIndex = 6;
+			this.StatusBox.TextChanged += new System.EventHandler(this.StatusBox_TextChanged);
 			// 
 			// HTTPProxyBox
 			// 
