@@ -351,20 +351,21 @@ namespace dnstester
 			for(i=0;i<URLNamescount;i++)
 			{
 				popname=URLNames[i];
-				// A name with no dot makes Substring throw; the caller's catch reports it. Only
-				// the first dot splits labels, so "a.b.c" sends "b.c" as one label.
+				// A name with no dot makes Substring throw; the caller's catch reports it.
 				domainname=popname.Substring(0,popname.IndexOf("."));
 				tld=popname.Substring(popname.IndexOf(".")+1,popname.Length-(popname.IndexOf(".")+1));
+				// Gives each label after the first its own length byte, so "a.b.c" sends b and c.
+				tld=string.Join("",Array.ConvertAll(tld.Split('.'),label=>Convert.ToChar(label.Length)+label));
 				
 				
 				// Builds a standard DNS query. The ID is "Q1", then flags 0x0100 (recursion
 				// desired), one question, and zero answer, authority and extra counts. The name
-				// follows as two length-prefixed labels and a zero byte, then type 1 (A) and class
+				// follows as length-prefixed labels and a zero byte, then type 1 (A) and class
 				// 1 (IN).
 				buf="Q1" + (char)(0x01) + (char)(0x00) + (char)(0x00) + (char)(0x01) +
 					(char)(0x00) + (char)(0x00) + (char)(0x00) + (char)(0x00) + (char)(0x00) + (char)(0x00)
 					+ Convert.ToChar(domainname.Length) + domainname
-					+ Convert.ToChar(tld.Length) + tld + (char)(0x00) + (char)(0x00)
+					+ tld + (char)(0x00) + (char)(0x00)
 					+ (char)(0x01) + (char)(0x00)+(char)(0x01);
 				
 				precord=System.Text.Encoding.ASCII.GetBytes(buf);
@@ -376,7 +377,6 @@ namespace dnstester
 					(char)(0x00) + (char)(0x00) + (char)(0x00) + (char)(0x00) + (char)(0x00) + (char)(0x00)
 					+ Convert.ToChar(domainname.Length)
 					+ domainname
-					+ Convert.ToChar(tld.Length)
 					+ tld + (char)(0x00) + (char)(0x00)
 					+ (char)(0x01) + (char)(0x00)+(char)(0x01);
 				precord=System.Text.Encoding.ASCII.GetBytes(buf);
@@ -436,6 +436,12 @@ namespace dnstester
 							}
 							tld=result.Substring(id,tldlength);
 							id+=tldlength;
+							// Further labels, as in "a.b.c", join the rest of the name.
+							while(id<received && dataresponse[id]!=0 && id+dataresponse[id]<received)
+							{
+								tld+="."+result.Substring(id+1,dataresponse[id]);
+								id+=dataresponse[id]+1;
+							}
 
 							// Skips the root byte, QTYPE, QCLASS and a 2-byte compressed answer
 							// name (1+2+2+2), plus the type's high byte, so id lands on the type's

@@ -50,6 +50,7 @@ namespace dnstester.Tests
 		}
 
 		[Theory]
+		[InlineData("www.sample-domain.example", "192.0.2.11")]
 		[InlineData("alias.example", "CNAME")]
 		[InlineData("text-only.example", "SOA")]
 		[InlineData("missing.example", "")]
