@@ -270,8 +270,7 @@ namespace dnstester
 		[STAThread]
 		static void Main() 
 		{
-			DNSTester mainform = new DNSTester();
-			Application.Run(mainform);
+			Application.Run(new DNSTester());
 
 	}
 		#region "BACKGROUND SEARCH"
@@ -332,7 +331,6 @@ namespace dnstester
 			int id,domainlength,tldlength;
 			int packetid;
 			string result;
-			string shosts;
 
 			
 			byte[] precord=new byte[256];
@@ -345,9 +343,8 @@ namespace dnstester
 			IPEndPoint dnsaddress2=new IPEndPoint(IPAddress.Parse(DNSAddress2),53);
 
 			byte[] dataresponse;
-			System.DateTime dt = System.DateTime.Now;
 			// One start time covers both servers, so each timing includes sending both queries.
-			long starts=dt.Ticks;
+			long starts=System.DateTime.Now.Ticks;
 			for(i=0;i<URLNamescount;i++)
 			{
 				popname=URLNames[i];
@@ -408,8 +405,7 @@ namespace dnstester
 					{
 						if(dataresponse[3]==0x80)
 						{
-							System.DateTime dt2 = System.DateTime.Now;
-							long ends=dt2.Ticks;
+							long ends=System.DateTime.Now.Ticks;
 							// Ticks are 100 ns, so 1234567 ticks is 0.1234567 s, shown as "0.123".
 							resp=Convert.ToString((ends-starts)/10000000.0);
 							
@@ -485,15 +481,14 @@ namespace dnstester
 									switch(packetid)
 									{
 										case 0x31:
-											ResultView.Items[i].SubItems[1].Text=Convert.ToString(posb);
-											shosts=Convert.ToString(resp);
-											if(shosts.Length>5)
+											ResultView.Items[i].SubItems[1].Text=posb;
+											if(resp.Length>5)
 											{
-												ResultView.Items[i].SubItems[2].Text=shosts.Substring(0,5);
+												ResultView.Items[i].SubItems[2].Text=resp.Substring(0,5);
 											}
 											else
 											{
-												ResultView.Items[i].SubItems[2].Text=shosts;
+												ResultView.Items[i].SubItems[2].Text=resp;
 											}
 											// Flashes the row red, repaints, then sets it back to
 											// black.
@@ -504,15 +499,14 @@ namespace dnstester
 											ResultView.Items[i].ForeColor=System.Drawing.Color.Black;
 											break;
 										case 0x32:
-											ResultView.Items[i].SubItems[3].Text=Convert.ToString(posb);
-											shosts=Convert.ToString(resp);
-											if(shosts.Length>5)
+											ResultView.Items[i].SubItems[3].Text=posb;
+											if(resp.Length>5)
 											{
-												ResultView.Items[i].SubItems[4].Text=shosts.Substring(0,5);
+												ResultView.Items[i].SubItems[4].Text=resp.Substring(0,5);
 											}
 											else
 											{
-												ResultView.Items[i].SubItems[4].Text=shosts;
+												ResultView.Items[i].SubItems[4].Text=resp;
 											}
 											ResultView.Items[i].ForeColor=System.Drawing.Color.Red;
 											ResultView.EnsureVisible(i);
@@ -539,7 +533,7 @@ namespace dnstester
 				// logged.
 				if(Convert.ToString(queryerr).IndexOf("time")>0)
 				{
-					StatusBoxPrint("Timeout - No response received for " + Convert.ToString(5) + " seconds");
+					StatusBoxPrint("Timeout - No response received for 5 seconds");
 				}
 				else
 				{
