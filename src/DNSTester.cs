@@ -278,13 +278,13 @@ namespace dnstester
 		private void Testbutton_Click(object sender, System.EventArgs e)
 		{
 			int i;
-			string[] popps = new string[2];
-			int countpops = 1;
+			string[] names = new string[2];
+			int countnames = 1;
 
 			DNS1 = DNSBox1.Text;
 			DNS2 = DNSBox2.Text;
 			dName=textBox1.Text;
-			popps[0]=dName;
+			names[0]=dName;
 			
 			ResultView.Items.Clear();
 
@@ -292,22 +292,22 @@ namespace dnstester
 			// Repaints the cleared list before CheckDNS blocks the UI thread.
 			Application.DoEvents();
 
-			for(i=0;i<countpops;i++)
+			for(i=0;i<countnames;i++)
 			{
-				ListViewItem popp = new ListViewItem(popps[i]);
+				ListViewItem row = new ListViewItem(names[i]);
 				// Four placeholder cells so indexes 1-4 exist for later writes.
-				popp.SubItems.Add(" ");
-				popp.SubItems.Add(" ");
-				popp.SubItems.Add(" ");
-				popp.SubItems.Add(" ");
-				ResultView.Items.Add(popp);
+				row.SubItems.Add(" ");
+				row.SubItems.Add(" ");
+				row.SubItems.Add(" ");
+				row.SubItems.Add(" ");
+				ResultView.Items.Add(row);
 			}
 			try
 			{
 				ResultView.EnsureVisible(ResultView.Items.Count-1);
 				ResultView.Update();
 				Application.DoEvents();
-				CheckDNS(popps,countpops,DNS1,DNS2);
+				CheckDNS(names,countnames,DNS1,DNS2);
 			}
 			catch
 			{
@@ -322,7 +322,7 @@ namespace dnstester
 		private void CheckDNS(string[] URLNames,int URLNamescount,string DNSAddress1,string DNSAddress2)
 		{
 			int i;
-			string popname;
+			string name;
 			string domainname,tld;
 			string buf;
 			string resp;
@@ -347,10 +347,10 @@ namespace dnstester
 			long starts=System.DateTime.Now.Ticks;
 			for(i=0;i<URLNamescount;i++)
 			{
-				popname=URLNames[i];
+				name=URLNames[i];
 				// A name with no dot makes Substring throw; the caller's catch reports it.
-				domainname=popname.Substring(0,popname.IndexOf("."));
-				tld=popname.Substring(popname.IndexOf(".")+1,popname.Length-(popname.IndexOf(".")+1));
+				domainname=name.Substring(0,name.IndexOf("."));
+				tld=name.Substring(name.IndexOf(".")+1,name.Length-(name.IndexOf(".")+1));
 				// Gives each label after the first its own length byte, so "a.b.c" sends b and c.
 				tld=string.Join("",Array.ConvertAll(tld.Split('.'),label=>Convert.ToChar(label.Length)+label));
 				
