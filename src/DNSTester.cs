@@ -326,9 +326,9 @@ namespace dnstester
 			string domainname,tld;
 			string buf;
 			string resp;
-			string posb;
+			string answer;
 
-			int id,domainlength,tldlength;
+			int id,domainlength,tldlength,answertype;
 			int packetid;
 			string result;
 
@@ -448,27 +448,27 @@ namespace dnstester
 							{
 								continue;
 							}
-							tldlength=dataresponse[id];
+							answertype=dataresponse[id];
                             // Skips the type low byte, class (2), TTL (4) and RDLENGTH (2) to
                             // reach RDATA.
                             id+=9;
 
 							
-							posb="";
-							switch(tldlength)
+							answer="";
+							switch(answertype)
 							{
 								case 0x01:
 									// All four address bytes must lie inside the reply.
 									if(id+3<received)
 									{
-										posb=Convert.ToString(dataresponse[id]) + "." + Convert.ToString(dataresponse[id+1]) + "." + Convert.ToString(dataresponse[id+2]) + "." + Convert.ToString(dataresponse[id+3]);
+										answer=Convert.ToString(dataresponse[id]) + "." + Convert.ToString(dataresponse[id+1]) + "." + Convert.ToString(dataresponse[id+2]) + "." + Convert.ToString(dataresponse[id+3]);
 									}
 									break;
 								case 0x05:
-									posb="CNAME";
+									answer="CNAME";
 									break;
 								case 0x06:
-									posb="SOA";
+									answer="SOA";
 									break;
 							}
 
@@ -481,7 +481,7 @@ namespace dnstester
 									switch(packetid)
 									{
 										case 0x31:
-											ResultView.Items[i].SubItems[1].Text=posb;
+											ResultView.Items[i].SubItems[1].Text=answer;
 											if(resp.Length>5)
 											{
 												ResultView.Items[i].SubItems[2].Text=resp.Substring(0,5);
@@ -499,7 +499,7 @@ namespace dnstester
 											ResultView.Items[i].ForeColor=System.Drawing.Color.Black;
 											break;
 										case 0x32:
-											ResultView.Items[i].SubItems[3].Text=posb;
+											ResultView.Items[i].SubItems[3].Text=answer;
 											if(resp.Length>5)
 											{
 												ResultView.Items[i].SubItems[4].Text=resp.Substring(0,5);
