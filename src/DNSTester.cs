@@ -273,7 +273,7 @@ namespace dnstester
 			Application.Run(new DNSTester());
 
 	}
-		#region "BACKGROUND SEARCH"
+		#region Testbutton
 
 		private void Testbutton_Click(object sender, System.EventArgs e)
 		{
@@ -318,7 +318,7 @@ namespace dnstester
 		}
 		#endregion
 		
-		#region Database
+		#region CheckDNS
 		private void CheckDNS(string[] URLNames,int URLNamescount,string DNSAddress1,string DNSAddress2)
 		{
 			int i;
